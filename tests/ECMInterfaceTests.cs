@@ -149,8 +149,9 @@ namespace PmtAgentUtility.Tests
                 itf.Close();
                 Assert.False(itf.IsConnected());
                 itf.RestartComPort();
+                RTSerialCom.SerialClient com = (RTSerialCom.SerialClient)Field(itf, "com");
                 itf.Dispose();
-                Assert.False(itf.IsConnected());
+                Assert.False(com.Connected);
             }
         }
     }
