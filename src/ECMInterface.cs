@@ -414,7 +414,8 @@ namespace PmtAgentUtility
                 this.m_GoodsTableCapacity = this.ReadData[2] + this.ReadData[3] * 256;
                 if (this.m_GoodsTableCapacity <= 0)
                     this.m_GoodsTableCapacity = 500;
-                if (this.ReadData.Length > 4)
+                // ReadData is frame-sized; the reply's own data length is RespLen - 3.
+                if (this.RespLen - 3 > 4)
                 {
                     this.FractionPartLen = this.ReadData[4];
                     this.FractionPartMultiplier = 1;

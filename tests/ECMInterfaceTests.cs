@@ -126,13 +126,15 @@ namespace PmtAgentUtility.Tests
                 Assert.False(await probe);
                 Assert.Equal(1, itf.ErrorCode);
 
-                // Capacity 0 stands for 500.
+                // Capacity 0 stands for 500; a reply without the fraction length keeps 3.
                 probe = Task.Run(() => itf.Command_ActiveDevice(false));
                 for (int i = 0; i < 6; i++)
                     register.ReadByte();
-                register.Write(new byte[] { 2, 8, 0x15, 0, 0, 1, 1, 0, 0, 3, 0x22 }, 0, 11);
+                register.Write(new byte[] { 2, 7, 0x15, 0, 0, 1, 1, 0, 0, 0x1E }, 0, 10);
                 Assert.True(await probe);
                 Assert.Equal(500, Field(itf, "m_GoodsTableCapacity"));
+                Assert.Equal(3, itf.FractionPartLen);
+                Assert.Equal(1000, itf.FractionPartMultiplier);
                 Assert.False(unhandled);
             }
         }
