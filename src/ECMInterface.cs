@@ -336,6 +336,9 @@ namespace PmtAgentUtility
                     CmdCS += TxBuf[i];
                 TxBuf[len + 2] = CmdCS;
                 Array.Resize(ref TxBuf, len + 3);
+                // A reply that came after an earlier command timed out may have left the event
+                // signalled; it must not be taken for this command's reply.
+                waitHandler.Reset();
                 com.Transmit(TxBuf);
                 // Settings.Default.Timeout is in milliseconds; code 0xFF marks the timeout.
                 if (!waitHandler.WaitOne(Settings.Default.Timeout))

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO.Ports;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using PmtAgentUtility.Properties;
 using Xunit;
@@ -71,15 +72,27 @@ namespace PmtAgentUtility.Tests
         }
 
         [Fact]
-        public void NoAnswer_TimesOut()
+        public async Task NoAnswer_TimesOut()
         {
             Settings.Default.Timeout = 300;
             using (Link link = new Link())
+            using (SerialPort register = link.Open())
             using (ECMInterface itf = new ECMInterface())
             {
                 Assert.False(itf.Command_ActiveDevice(false));
                 Assert.Equal(255, itf.ErrorCode);
                 Assert.Equal("Таймаут при ожидании ответа от ККМ", itf.ErrorMessage);
+
+                // A reply that comes too late must not be taken for the next command's.
+                register.Write(new byte[] { 2, 8, 0x15, 0, 0, 7, 1, 0, 0, 3, 0x28 }, 0, 11);
+                Thread.Sleep(500);
+                Settings.Default.Timeout = 2000;
+                Task<bool> probe = Task.Run(() => itf.Command_ActiveDevice(false));
+                for (int i = 0; i < 12; i++)
+                    register.ReadByte();
+                register.Write(new byte[] { 2, 8, 0x15, 0, 0, 3, 1, 0, 0, 3, 0x24 }, 0, 11);
+                Assert.True(await probe);
+                Assert.Equal(3, itf.ActiveDevice);
             }
         }
 
