@@ -125,6 +125,7 @@ namespace PmtAgentUtility
             // bt_ConfigNo
             // 
             this.bt_ConfigNo.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.bt_ConfigNo.CausesValidation = false;
             this.bt_ConfigNo.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.bt_ConfigNo.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
             this.bt_ConfigNo.Location = new System.Drawing.Point(255, 97);
@@ -169,6 +170,7 @@ namespace PmtAgentUtility
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Настройки соединения";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Fm_Port_FormClosing);
             this.Load += new System.EventHandler(this.Fm_Port_Load);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();

@@ -66,6 +66,15 @@ namespace PmtAgentUtility
             Close();
         }
 
+        /// <summary>
+        /// Закрытие окна: a field that fails validation (no port in the list, say) keeps the focus
+        /// but does not keep the dialog open.
+        /// </summary>
+        private void Fm_Port_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            e.Cancel = false;
+        }
+
         /// <summary>Чтение настроек ККМ</summary>
         public void ReadConfig_FR()
         {

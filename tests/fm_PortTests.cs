@@ -86,6 +86,13 @@ namespace PmtAgentUtility.Tests
                 Settings.Default.Reload();
                 Assert.Equal("", Settings.Default.Port);
             }
+            // An empty port list, or a saved port that is gone, must not hold the dialog open.
+            using (ECMInterface itf = new ECMInterface())
+            using (fm_Port form = Dialog(itf, null, "19200"))
+            {
+                Find<Button>(form, "bt_ConfigNo").PerformClick();
+                Assert.False(form.Visible);
+            }
         }
     }
 }
