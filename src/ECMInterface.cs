@@ -312,6 +312,7 @@ namespace PmtAgentUtility
             if (com == null) RestartComPort();
 
             pr_Error = false;
+            ErrorCode = 0;
 
             TxBuf = new byte[buf_len + 6];
 
@@ -324,8 +325,7 @@ namespace PmtAgentUtility
                 TxBuf[0] = STX;
                 TxBuf[1] = (byte)len;
                 TxBuf[2] = CmdCode;
-                // The current ErrorCode goes out in this byte, so a caller that needs zero here
-                // resets it first.
+                // ErrorCode was reset above, so a command goes out with zero here.
                 TxBuf[3] = ErrorCode;
                 TxBuf[4] = (byte)bufnum;
                 // The one-zero-byte substitute only covers buf_len 0 or 1; a longer copy throws
