@@ -139,6 +139,8 @@ namespace PmtAgentUtility
             catch (Exception err)
             {
                 MessageBox.Show(this, err.Message, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                // Nothing was saved, so the dialog stays open rather than closing with OK.
+                DialogResult = DialogResult.None;
                 return;
             }
             finally
