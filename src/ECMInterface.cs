@@ -17,7 +17,7 @@ namespace PmtAgentUtility
     public class ECMInterface : IDisposable
     {
         public static int AgentCount = 90;
-        public bool spike;
+        public bool pr_NewProtocol; // признак попытки нового протокола
         private const byte STX = 2;
         private const byte ETX = 255;
 

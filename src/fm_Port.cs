@@ -119,7 +119,7 @@ namespace PmtAgentUtility
             ReadConfig_FR();
             try
             {
-                m_itf.spike = true;
+                m_itf.pr_NewProtocol = true;
                 m_itf.RestartComPort();
                 m_itf.Command_ActiveDevice(true);
                 if (m_itf.pr_Error)
@@ -127,7 +127,7 @@ namespace PmtAgentUtility
                     // !!! Эта кодовая последовательность нужна только для нового драйвера
                     // Попытка нового протокола не удалась. Пробуем старый.
                     m_itf.RestartComPort();
-                    m_itf.spike = false;
+                    m_itf.pr_NewProtocol = false;
                     // SendCommand sends ErrorCode in the frame header and the failed probe left it
                     // nonzero, so it is cleared first.
                     m_itf.ErrorCode = 0;
