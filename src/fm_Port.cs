@@ -29,14 +29,13 @@ namespace PmtAgentUtility
 
         /// <summary>
         /// With bValidate set, selects the item whose text equals sel, or clears the selection if
-        /// none matches. With bValidate false the selection is left as is. found stays true while
-        /// no match has been seen.
+        /// none matches. With bValidate false the selection is left as is.
         /// </summary>
         private void SelectCBIndexByValue(ComboBox cb, bool bValidate, bool bActive, string sel)
         {
-            bool found;
+            bool notFound;
 
-            found = bValidate;
+            notFound = bValidate;
             if (bValidate)
             {
                 for (int i = 0; i < cb.Items.Count; i++)
@@ -44,13 +43,13 @@ namespace PmtAgentUtility
                     if (cb.Items[i].ToString() == sel)
                     {
                         cb.SelectedIndex = i;
-                        found = false;
+                        notFound = false;
                         break;
                     }
                 }
             }
             cb.Enabled = bActive;
-            if (found)
+            if (notFound)
                 cb.SelectedIndex = -1;
         }
 
