@@ -213,8 +213,8 @@ namespace PmtAgentUtility
             higherPart = true;
             for (; k < PhoneStr.Length; k++)
             {
-                int tc = (int)PhoneStr[k];
-                if ((tc >= (int)'0') && (tc <= (int)'9'))
+                int tc = PhoneStr[k];
+                if ((tc >= '0') && (tc <= '9'))
                 {
                     if (initByte)
                     { 
@@ -223,9 +223,9 @@ namespace PmtAgentUtility
                         higherPart = false;
                     }
                     if (higherPart)
-                        Buf_Block[CurByteIdx] = Convert.ToByte(tc - (int)'0');
+                        Buf_Block[CurByteIdx] = Convert.ToByte(tc - '0');
                     else
-                        Buf_Block[CurByteIdx] = Convert.ToByte((Buf_Block[CurByteIdx] << 4) + tc - (int)'0');
+                        Buf_Block[CurByteIdx] = Convert.ToByte((Buf_Block[CurByteIdx] << 4) + tc - '0');
                     if (!higherPart)
                     {
                         CurByteIdx++;
@@ -283,10 +283,10 @@ namespace PmtAgentUtility
             higherPart = true;
             while (k < Src.Length)
             {
-                int tc = (int)Src[k];
-                if ((tc >= (int)'0') && (tc <= (int)'9'))
+                int tc = Src[k];
+                if ((tc >= '0') && (tc <= '9'))
                 {
-                    Buf_Block[CurByteIdx] = Convert.ToByte((((Buf_Block[CurByteIdx] & 0x0F) << 4) + tc - (int)'0'));
+                    Buf_Block[CurByteIdx] = Convert.ToByte(((Buf_Block[CurByteIdx] & 0x0F) << 4) + tc - '0');
                     if (!higherPart)
                         CurByteIdx++;
                 }
