@@ -395,7 +395,7 @@ namespace PmtAgentUtility
             PackINN(ref rbuf, ref tlen, ProdINN);
             PackString(ref rbuf, ref tlen, ProdName, 48);
 
-            SendCommand(tlen, /* 0x1d */0x1D, bufnum, rbuf);
+            SendCommand(tlen, 0x1D, bufnum, rbuf);
             return !this.pr_Error;
         }
 
@@ -406,7 +406,7 @@ namespace PmtAgentUtility
             byte[] rbuf = new byte[4];
 
             // With buf_len 0 only the header goes out; rbuf's contents are not sent.
-            SendCommand(0, /* 0x15 */ 0x15, 0, rbuf);
+            SendCommand(0, 0x15, 0, rbuf);
 
             // The reply must echo command 21 (0x15) with error 0 before its data is read.
             if ((!this.pr_Error) && (this.retCode == 21) && (this.ErrorCode == 0))
