@@ -55,9 +55,6 @@ namespace PmtAgentUtility
         {
             // The port is not opened here; the first SendCommand opens it through RestartComPort.
             com = null;
-            if (Settings.Default.Port != null && Settings.Default.Port.Length > 0)
-            {
-            }
         }
 
         public bool IsConnected()
